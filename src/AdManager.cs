@@ -56,6 +56,8 @@ public class AdManager: MonoBehaviour {
             DebugPanel.ShowDevAlert("DEBUG_ADS_FORCE_SHOW");
         }
 
+        this.InitAds();
+
         // Backdating by the gap minus the initial delay lets the time gap check pass once the
         // initial delay has elapsed after start.
         this.lastAdTime = DateTime.UtcNow.AddMinutes(this.AD_INITIAL_DELAY_MINUTES - this.AD_DELAY_MINUTES);
@@ -63,8 +65,6 @@ public class AdManager: MonoBehaviour {
         if (Application.isEditor) {
             this.lastAdTime = this.lastAdTime.AddMinutes(-5);
         }
-
-        this.InitAds();
     }
 
     private void OnApplicationPause(bool pauseStatus)

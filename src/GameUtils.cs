@@ -340,7 +340,7 @@ public static class GameUtils {
 		t.localPosition = SetV3xyz(t.localPosition, x, y, z);
 	}
 
-	public static void SetWorldPosVals(this Transform t, float? x, float? y, float? z){
+	public static void SetWorldPosVals(this Transform t, float? x, float? y, float? z = null){
 		t.position = SetV3xyz(t.position, x, y, z);
 	}
 

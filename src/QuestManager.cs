@@ -906,18 +906,16 @@ public class QuestManager : MonoBehaviour {
 			rend.materials = materials;
 
 		} finally {
-			// Restoring is gated on IsActive, unlike the base step; after a cancel these slime
-			// values stay as the animation left them.
+			slimer.relativeMovementConstraint = rmc;
+			slimer.isFixedDuringSwipe = ifds;
+			slimer.physicsSpeed = ps;
+
+			// hid the stir panel
+			InitStirPanel(false);
+
+			slimer.DisableFingers();
+
 			if (IsActive) {
-				slimer.relativeMovementConstraint = rmc;
-				slimer.isFixedDuringSwipe = ifds;
-				slimer.physicsSpeed = ps;
-
-				// hid the stir panel
-				InitStirPanel(false);
-
-				slimer.DisableFingers();
-
 				// go to next phase
 				ShowDecoSelection();
 			}
@@ -1536,12 +1534,11 @@ public class QuestManager : MonoBehaviour {
 	}
 		
 	/// <summary>
-	/// The timer is reset before the event is logged, so the reported "time" is always 0. No event
-	/// is sent when leaving Inactive.
+	/// The reported "time" is the seconds spent in the state being left. No event is sent when
+	/// leaving Inactive.
 	/// </summary>
 	protected void SetState(State state) {
 		if (state != this.state) {
-			timer = 0;
 			if (this.state != State.Inactive) {
 				Slimer.AnalyticsEvent ("QuestStateChange", new Dictionary<string, object> () {
 					{ "endState", this.state.ToString() },
@@ -1549,6 +1546,7 @@ public class QuestManager : MonoBehaviour {
 					{ "time", timer }
 				});
 			}
+			timer = 0;
 		}
 
 		this.state = state;

@@ -1,0 +1,7 @@
+public enum AdFlow {
+	Change,
+	Create,
+	Quest,
+	BuySlime,
+	Guess
+}

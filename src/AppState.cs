@@ -1,0 +1,5 @@
+public enum AppState {
+	Fun,
+	Area,
+	CreateSlime
+}

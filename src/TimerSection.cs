@@ -1,0 +1,4 @@
+public enum TimerSection {
+	createTime,
+	challengeTime
+}
