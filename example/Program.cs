@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 static class Program {
@@ -37,7 +38,7 @@ static class Program {
 			m.Invoke(c, w.Length > 2 ? new[] { Arg(w[2], m.GetParameters()[0].ParameterType) } : null);
 			break;
 		case "click":
-			Find(w[1]).GetComponent<Button>().OnPointerClick(null);
+			ExecuteEvents.Execute(Find(w[1]), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 			break;
 		case "touch":
 			Host.Touch(Point(w));

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -42,7 +43,7 @@ public abstract class GameTest : IDisposable {
 	protected static string TextOf(string name) { return Find(name).GetComponent<Text>().text; }
 
 	protected static void Click(string name) {
-		Find(name).GetComponent<Button>().OnPointerClick(null);
+		ExecuteEvents.Execute(Find(name), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 		Host.Frame();
 	}
 
