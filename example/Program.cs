@@ -38,7 +38,12 @@ static class Program {
 			m.Invoke(c, w.Length > 2 ? new[] { Arg(w[2], m.GetParameters()[0].ParameterType) } : null);
 			break;
 		case "click":
-			ExecuteEvents.Execute(Find(w[1]), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+			GameObject b = Find(w[1]);
+			if (!b.activeInHierarchy || !b.GetComponent<Button>().IsInteractable()) {
+				Console.WriteLine("! " + w[1] + " is not shown or not interactable");
+				return;
+			}
+			ExecuteEvents.Execute(b, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
 			break;
 		case "touch":
 			Host.Touch(Point(w));
