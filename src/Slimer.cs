@@ -344,8 +344,10 @@ public class Slimer : MonoBehaviour {
 	public void ChangeSlime(string name) {
 		SlimeData d = SlimeStorage.GetSlimeData(name) ?? SlimeStorage.GetSlimeData(DEFAULT_SLIME_NAME);
 		current = d;
-		// a fresh material drops what the activities put on the renderer
-		rend.materials = new Material[] { new Material(baseMaterial) };
+		// a fresh base material drops what the activities put on it; a colour stir's overlay slot stays for the stir to remove
+		Material[] materials = rend.materials;
+		materials[0] = new Material(baseMaterial);
+		rend.materials = materials;
 		texture = ReadableCopy(SlimeStorage.LoadTexture(d));
 		reusablePixels = texture.GetPixels();
 		defaultHSVs = new float[reusablePixels.Length][];
