@@ -69,7 +69,6 @@ public class Slimer : MonoBehaviour {
 	public float defaultTextureValue;
 	public Color[] reusablePixels;
 	public Color textureOverrideColor;
-	public SlimeViewMode viewMode;
 
 	// decorations
 	public Material[] childMaterials;
@@ -414,7 +413,6 @@ public class Slimer : MonoBehaviour {
 	}
 
 	public void SetViewMode(SlimeViewMode mode) {
-		viewMode = mode;
 		float s = mode == SlimeViewMode.FullScreen ? 1f : (mode == SlimeViewMode.CircleBowl ? 0.75f : 0.6f);
 		transform.localScale = new Vector3(s, s, 1f);
 	}
