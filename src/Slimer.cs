@@ -285,7 +285,8 @@ public class Slimer : MonoBehaviour {
 		if (state == appState) {
 			return;
 		}
-		previousState = appState;
+		// Fun is the home screen: going there ends the activity before it, as FunShow clears the history.
+		previousState = state == AppState.Fun ? AppState.Fun : appState;
 		appState = state;
 	}
 

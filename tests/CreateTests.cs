@@ -160,6 +160,13 @@ public class CreateTests : GameTest {
 		Assert.True(Active("QuestPanel"));
 		Assert.False(Active("QuestLockPanel"));
 		Assert.False(Active("CreatePanel"));
+		// the quest's end shows the home screen
+		Click("QuestCancelButton");
+		Click("QuestCancelConfirmButton");
+		Host.Run(0.5f);
+		Assert.True(Active("FunPanel"));
+		Assert.Equal(AppState.Fun, slimer.GetAppState());
+		Assert.Equal(Slimer.DEFAULT_SLIME_NAME, slimer.slimeName);
 	}
 
 	[Fact]
