@@ -1,9 +1,11 @@
 // The start: loads the stand-in scene, runs frames and does what a player's taps would, one command a line from standard input.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
@@ -57,12 +59,20 @@ static class Program {
 		case "pick":
 			Tastybits.NativeGallery.NativeGalleryController.PickedFile = w[1];
 			break;
+		case "key":
+			Host.PressKey(Enum.Parse<KeyCode>(w[1]));
+			break;
 		case "pause":
 		case "resume":
 			Host.Pause(w[0] == "pause");
 			break;
 		case "wait":
-			Host.Run(float.Parse(w[1], CultureInfo.InvariantCulture));
+			// Frames at 30 a second of the wall clock too: the ads time their gaps with DateTime.UtcNow.
+			Stopwatch clock = Stopwatch.StartNew();
+			for (int f = 1; f <= Math.Round(float.Parse(w[1], CultureInfo.InvariantCulture) * 30); f++) {
+				Host.Frame();
+				Thread.Sleep(Math.Max(0, f * 1000 / 30 - (int)clock.ElapsedMilliseconds));
+			}
 			return;
 		case "show":
 			foreach (GameObject o in w.Length > 1 ? new[] { Find(w[1]) } : Host.RootObjects) {
@@ -70,7 +80,7 @@ static class Program {
 			}
 			break;
 		default:
-			Console.WriteLine("! commands: call Component.Method [arg], click Name, touch X Y, move X Y, release, pick FILE, pause, resume, wait SECONDS, show [Name]");
+			Console.WriteLine("! commands: call Component.Method [arg], click Name, touch X Y, move X Y, release, pick FILE, key NAME, pause, resume, wait SECONDS, show [Name]");
 			return;
 		}
 		Host.Frame();

@@ -19,13 +19,14 @@ namespace Tastybits.NativeGallery {
 			instance = this;
 		}
 
-		// Decodes the picked file now and answers on a later frame; no pick or no picture answers null.
+		// Decodes the picked file now and answers on a later frame; no pick or no picture answers null. A pick serves one open.
 		public static void OpenGallery(Action<Texture2D, WWW, ImageOrientation> callback) {
 			Texture2D tex = null;
 			if (PickedFile != null && File.Exists(PickedFile)) {
 				tex = new Texture2D(2, 2);
 				if (!tex.LoadImage(File.ReadAllBytes(PickedFile))) tex = null;
 			}
+			PickedFile = null;
 			Host.Invoke(0, () => callback(tex, null, tex == null ? ImageOrientation.UNKNOWN : ImageOrientation.UP));
 		}
 	}

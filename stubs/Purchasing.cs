@@ -114,21 +114,25 @@ namespace UnityEngine.Purchasing {
 			public void InitiatePurchase(string productId) {
 				Product p = products.WithID(productId);
 				if (p == null) {
-					listener.OnPurchaseFailed(new Product { definition = new ProductDefinition(productId, ProductType.Consumable) }, PurchaseFailureReason.ProductUnavailable);
+					Host.Invoke(0, () => listener.OnPurchaseFailed(new Product { definition = new ProductDefinition(productId, ProductType.Consumable) }, PurchaseFailureReason.ProductUnavailable));
 					return;
 				}
 				InitiatePurchase(p);
 			}
 
+			// The store answers on a later frame.
 			public void InitiatePurchase(Product product) {
-				if (!payNext) {
-					listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
-					return;
-				}
+				bool paid = payNext;
 				payNext = false;
-				product.transactionID = Guid.NewGuid().ToString();
-				product.receipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"stand-in, unsigned\"}";
-				listener.ProcessPurchase(new PurchaseEventArgs(product));
+				Host.Invoke(0, () => {
+					if (!paid) {
+						listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+						return;
+					}
+					product.transactionID = Guid.NewGuid().ToString();
+					product.receipt = "{\"Store\":\"GooglePlay\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"stand-in, unsigned\"}";
+					listener.ProcessPurchase(new PurchaseEventArgs(product));
+				});
 			}
 
 			public void ConfirmPendingPurchase(Product product) {

@@ -114,5 +114,10 @@ public class ServiceTests : GameTest {
 		mouth.SendMessage("Disable");
 		Assert.False(mouth.activeSelf);
 		Assert.Equal(2, Debug.Warnings.Count);
+		// the buttons click
+		Click("MonsterCloseButton");
+		Host.Run(0.6f);
+		Click("CreateButton");
+		Assert.Single(sources, s => s.isPlaying);
 	}
 }
