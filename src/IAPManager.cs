@@ -85,6 +85,8 @@ public class IAPManager : MonoBehaviour, IStoreListener {
 		StandardPurchasingModule module = StandardPurchasingModule.Instance ();
 		ConfigurationBuilder builder = ConfigurationBuilder.Instance(module);
 		builder.AddProduct (PRODUCT_NO_ADS, DEBUG_NO_ADS_AS_CONSUMABLE ? ProductType.Consumable : ProductType.NonConsumable);
+		builder.AddProduct (PRODUCT_10_COINS, ProductType.Consumable);
+		builder.AddProduct (PRODUCT_50_COINS, ProductType.Consumable);
 		UnityPurchasing.Initialize (this, builder);
 	}
 

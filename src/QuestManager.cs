@@ -1323,8 +1323,8 @@ public class QuestManager : MonoBehaviour {
 			currentLevelIndex+1, currentLevelData.levelName);
 
 		if (results.levelName == RIGHT) {
-			this.PromoteLevelAndUnlockRewards();
 			this.SaveQuestSlime ();
+			this.PromoteLevelAndUnlockRewards();
 		}
 	}
 

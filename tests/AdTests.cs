@@ -16,18 +16,6 @@ public class AdTests : GameTest {
 	static int Pref(string key) { return PlayerPrefs.GetInt(key); }
 	static bool SlimeShown { get { return Get<MeshRenderer>().enabled; } }
 
-	// Classic, no colour, no decoration, no label.
-	void CreatePlain() {
-		Click("CreateProtoButton-Classic");
-		Stir(13);
-		Click("CreateProtoColorButton-None");
-		Host.Run(1);
-		Click("CreateDecoButton-None");
-		Host.Run(1);
-		Click("CreateLabelSkipButton");
-		Click("CreateDoneButton");
-	}
-
 	[Fact]
 	public void CreateAdHidesTheSlimeAndAFailureHoldsRewardedAds() {
 		LoadPlayed(9);

@@ -142,6 +142,25 @@ public class CreateTests : GameTest {
 	}
 
 	[Fact]
+	public void LongLocksLeaveTheFirstOfEachListFree() {
+		Load("{\"LongLock\": true}");
+		Click("CreateButton");
+		FirstRunIn(0.5);
+		Click("CreateProtoButton-Glitter");
+		Assert.Equal("01:00:00", TextOf("ProtoNewTimer"));
+		Click("ElementUnavailableCloseButton");
+		Assert.False(Active("ElementUnavailablePanel"));
+		Get<SlimeCreator>().OnCreateProto(Find("CreateProtoButton-Crunchy").GetComponent<CreateElementButton>());
+		Host.Frame();
+		Assert.Equal("2 days", Days());
+		Click("ElementDisabledCloseButton");
+		Assert.False(Active("ElementDisabledPanel"));
+		CreatePlain();
+		Assert.Equal(2, Events("ElementLock").Count);
+		Assert.Equal("Classic", Events("CreateDone").Single()["proto"]);
+	}
+
+	[Fact]
 	public void QuestLockedElementLeadsToTheQuest() {
 		Load();
 		Click("CreateButton");

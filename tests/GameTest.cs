@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
@@ -17,6 +18,8 @@ public abstract class GameTest : IDisposable {
 
 	protected void Load(string remoteSettings = null) {
 		Host.Init(dir);
+		// a new start reads the create data afresh (long locks change it)
+		typeof(CreateData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		if (remoteSettings != null) {
 			File.WriteAllText(Path.Combine(dir, "RemoteSettings.json"), remoteSettings);
 		}
@@ -49,6 +52,18 @@ public abstract class GameTest : IDisposable {
 
 	protected static List<IDictionary<string, object>> Events(string name) {
 		return UnityEngine.Analytics.Analytics.Events.Where(e => e.Key == name).Select(e => e.Value).ToList();
+	}
+
+	// Classic, no colour, no decoration, no label.
+	protected static void CreatePlain() {
+		Click("CreateProtoButton-Classic");
+		Stir(13);
+		Click("CreateProtoColorButton-None");
+		Host.Run(1);
+		Click("CreateDecoButton-None");
+		Host.Run(1);
+		Click("CreateLabelSkipButton");
+		Click("CreateDoneButton");
 	}
 
 	// Holds a finger on the slime and circles it for that long.

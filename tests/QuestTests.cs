@@ -40,7 +40,8 @@ public class QuestTests : GameTest {
 		Assert.False(Active("RetryButton"));
 		Assert.Equal(2, PlayerPrefs.GetInt(LEVEL));
 		Assert.False(CreateData.Instance.allProtos["Cloud"].IsLockedByQuest);
-		string first = Saved("00002_").Single();
+		// saved under the index of the level played
+		string first = Saved("00001_").Single();
 		Click("ContinueButton");
 		Assert.True(Active("QuestRewardPanel"));
 		Assert.Equal("Cloud", Find("RewardButtonIcon").GetComponent<CreateElementButton>().createElementData.elementName);
@@ -49,7 +50,7 @@ public class QuestTests : GameTest {
 		Click("RewardContinueButton");
 		PlayCloudy();
 		Assert.Equal("right", Events("QuestLevelDone").Last()["result"]);
-		Assert.NotEqual(first, Saved("00002_").Single());
+		Assert.NotEqual(first, Saved("00001_").Single());
 		Click("ContinueButton");
 		Assert.False(Active("QuestRewardPanel"));
 		Assert.Equal("Level 3", TextOf("LevelPreviewNumber"));

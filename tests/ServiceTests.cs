@@ -22,13 +22,13 @@ public class ServiceTests : GameTest {
 		Assert.Equal(IAPManager.PRODUCT_NO_ADS, failed.Single()["productID"]);
 		Assert.Equal("PaymentDeclined", failed.Single()["error"]);
 		Click("Buy10Button");
-		Assert.Equal("ProductUnavailable", Events("IAP_PurchaseFailed").Last()["error"]);
+		Assert.Equal("PaymentDeclined", Events("IAP_PurchaseFailed").Last()["error"]);
 		UnityPurchasing.PayNextPurchase();
-		Click("NoAdsButton");
-		Assert.Single(Events("IAP_ProcessPurchase"));
+		Click("Buy50Button");
+		Assert.Equal(IAPManager.PRODUCT_50_COINS, Events("IAP_ProcessPurchase").Single()["productID"]);
 		Assert.Single(Events("IAP_ReceiptValidationError"));
 		Assert.Empty(Events("IAP_PurchaseVerified"));
-		Assert.False(PlayerPrefs.HasKey("IAP-" + IAPManager.PRODUCT_NO_ADS));
+		Assert.False(PlayerPrefs.HasKey("IAP-" + IAPManager.PRODUCT_50_COINS));
 		Assert.Equal("AnalyzePurchaseReceipt: Receipt signature could not be verified", Debug.Errors.Single());
 		Debug.Errors.Clear();
 		Click("ClearAllButton");
