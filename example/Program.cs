@@ -68,8 +68,9 @@ static class Program {
 			break;
 		case "wait":
 			// Frames at 30 a second of the wall clock too: the ads time their gaps with DateTime.UtcNow.
+			int frames = (int)Math.Round(float.Parse(w[1], CultureInfo.InvariantCulture) * 30);
 			Stopwatch clock = Stopwatch.StartNew();
-			for (int f = 1; f <= Math.Round(float.Parse(w[1], CultureInfo.InvariantCulture) * 30); f++) {
+			for (int f = 1; f <= frames; f++) {
 				Host.Frame();
 				Thread.Sleep(Math.Max(0, f * 1000 / 30 - (int)clock.ElapsedMilliseconds));
 			}
