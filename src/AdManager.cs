@@ -152,7 +152,7 @@ public class AdManager: MonoBehaviour {
         return result;
     }
 
-    private bool RequestAdQuest(bool modifyCounters, IAdNetwork readyNet) {
+    private bool RequestAdQuest(bool modifyCounters, ref IAdNetwork readyNet) {
         // Quests share the create counter. Below display level 5 the ready network is hidden, so
         // the counter never moves past the due point here.
         if (QuestManager.Instance.GetCurrentDisplayLevel() < 5) {
@@ -169,7 +169,7 @@ public class AdManager: MonoBehaviour {
     public void Cancel(AdFlow flow) {
         if (flow == AdFlow.Create) {
             // Retry this ad on user's next action
-            int currentCount = PlayerPrefs.GetInt(AD_CREATE_COUNTER_KEYNAME, 0) - 1;
+            int currentCount = (PlayerPrefs.GetInt(AD_CREATE_COUNTER_KEYNAME, 0) - 1 + AD_CREATE_COUNTER_MAX) % AD_CREATE_COUNTER_MAX;
             PlayerPrefs.SetInt(AD_CREATE_COUNTER_KEYNAME, currentCount);
         }
     }
@@ -238,7 +238,7 @@ public class AdManager: MonoBehaviour {
         }
 
         if (flow == AdFlow.Quest) {
-            if (!this.RequestAdQuest(performChanges, readyNet)) {
+            if (!this.RequestAdQuest(performChanges, ref readyNet)) {
                 return null;
             }
         }

@@ -23,19 +23,24 @@ public static class GDPRValidation{
 
 		yield return uwr.SendWebRequest ();
 
+		bool inEea = false;
+		string error = null;
 		try {
 			if (uwr.isNetworkError || uwr.isHttpError) {
 				Debug.Log ("GDPR Error While Sending: " + uwr.error);
-				_callback (false, uwr.error);
+				error = uwr.error;
 			} else {
 				Debug.Log ("GDPR Received: " + uwr.downloadHandler.text);
 
 				GDPRResponse plr = JsonUtility.FromJson<GDPRResponse> (uwr.downloadHandler.text);
-				_callback (plr.is_request_in_eea_or_unknown, null);
+				inEea = plr.is_request_in_eea_or_unknown;
 			}
 		} catch (Exception e){
-			_callback (false, e.Message);
+			error = e.Message;
+		} finally {
+			uwr.Dispose ();
 		}
+		_callback (inEea, error);
 	}
 
 	public static void GSPRStatusCheck(MonoBehaviour monoBehavior, string publisherId, Action<bool,string> _callback){

@@ -673,7 +673,7 @@ public static class GameUtils {
 	#region IO
 
 	public static WWW ReadFromFile(string fname){
-		if (!fname.StartsWith ("File:") & !fname.StartsWith ("jar:")) {
+		if (!fname.StartsWith ("File:", StringComparison.OrdinalIgnoreCase) & !fname.StartsWith ("jar:")) {
 			fname = "File://" + fname;
 		}
 		WWW reader = new WWW(fname);

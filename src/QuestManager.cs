@@ -742,7 +742,9 @@ public class QuestManager : MonoBehaviour {
 		}
 
 
-		ShowDecoSelection ();
+		if (IsActive) {
+			ShowDecoSelection ();
+		}
 	}
 
 	/// <summary>
@@ -904,6 +906,7 @@ public class QuestManager : MonoBehaviour {
 				materials[i] = rend.materials[i];
 			}
 			rend.materials = materials;
+			Destroy (colormat);
 
 		} finally {
 			slimer.relativeMovementConstraint = rmc;
@@ -1287,8 +1290,8 @@ public class QuestManager : MonoBehaviour {
 				baseHue = childHSV [0]; 
 			}
 			Debug.Log (">>>>>>> child H before: " + childHSV[0] + ", S: " + childHSV[1] + ", V: " + childHSV[2]);
-			// The modulo keeps the shifted hue within 0 to 1 when the sum goes past 1.
-			childHSV [0] = (childHSV[0] - baseHue + newBodyHSV[0]) % 1f;
+			// Repeat keeps the shifted hue within 0 to 1 when the sum goes past 1 or below 0.
+			childHSV [0] = Mathf.Repeat(childHSV[0] - baseHue + newBodyHSV[0], 1f);
 			childHSV [1] = Mathf.Clamp01(childHSV[1] + newBodyHSV[1] * 2f - 1f);
 			childHSV [2] = Mathf.Clamp01(childHSV[2] + newBodyHSV[2] * 2f - 1f);
 			Debug.Log (">>>>>>> child H after : " + childHSV[0] + ", S: " + childHSV[1] + ", V: " + childHSV[2]);

@@ -379,6 +379,10 @@ public class SlimeCreator : MonoBehaviour
 			{
 				this.SetGreenscreen(tex);
 			}
+			else
+			{
+				this.SetGreenscreen(null);
+			}
 		});
 	}
 
@@ -631,6 +635,7 @@ public class SlimeCreator : MonoBehaviour
 				materials[i] = rend.materials[i];
 			}
 			rend.materials = materials;
+			Destroy(colormat);
 		}
 		finally
 		{
@@ -879,7 +884,7 @@ public class SlimeCreator : MonoBehaviour
 					// Rotates every child hue so that the first child takes the slime's hue and
 					// the offsets between children stay. For example, children at 0.2 and 0.3 on a
 					// 0.7 slime become 0.7 and 0.8.
-					childHSL[0] = (childHSL[0] - firstHue + newHSl[0]) % 1f;
+					childHSL[0] = Mathf.Repeat(childHSL[0] - firstHue + newHSl[0], 1f);
 					// Saturation and value shift by 2x - 1 of the slime's value: 0.5 leaves them
 					// as they are, and 1 adds a full step before clamping.
 					childHSL[1] = Mathf.Clamp01(childHSL[1] + (newHSl[1] * 2f - 1f));

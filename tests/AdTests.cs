@@ -19,6 +19,8 @@ public class AdTests : GameTest {
 	[Fact]
 	public void CreateAdHidesTheSlimeAndAFailureHoldsRewardedAds() {
 		LoadPlayed(9);
+		// Below display level 5 the quest flow hides the ready network.
+		Assert.False(AdManager.Instance.IsAvailable(AdFlow.Quest));
 		Click("NoAdsButton");
 		Assert.Equal("Ads", TextOf("AdsLabel"));
 		Advertisement.NextResult = ShowResult.Failed;
@@ -32,6 +34,11 @@ public class AdTests : GameTest {
 		Assert.True(SlimeShown);
 		Assert.Equal("Failed", Events("AdDone").Single()["result"]);
 		Assert.True(Active("CreateProtoPanel"));
+		// Cancelling puts the wrapped counter back to the due point.
+		Click("CreateCancelButton");
+		Click("CreateCancelConfirmButton");
+		Host.Run(0.5f);
+		Assert.Equal(2, Pref("AdCreateCounter"));
 		// No game flow shows a rewarded ad, so the pause is read through AdManager.IsAvailable.
 		Assert.False(AdManager.Instance.IsAvailable(AdFlow.Guess));
 		Host.Run(88, 1);

@@ -214,7 +214,7 @@ public class CreateTests : GameTest {
 	}
 
 	[Fact]
-	public void GreenScreenWithNoPhotoWaitsForTheCancel() {
+	public void GreenScreenWithNoPhotoCancelsTheCreation() {
 		Load();
 		Click("CreateButton");
 		Click("CreateProtoButton-__greenscreen");
@@ -222,9 +222,6 @@ public class CreateTests : GameTest {
 		Click("GreenScreenLoadButton");
 		Host.Run(0.5f);
 		Assert.False(Active("CreateChildrenPanel"));
-		Click("CreateCancelButton");
-		Click("CreateCancelConfirmButton");
-		Host.Run(0.5f);
 		Assert.Equal("GreenSelect", Assert.Single(Events("CreateCancel"))["state"]);
 		Assert.True(Active("FunPanel"));
 	}

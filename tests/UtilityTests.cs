@@ -29,6 +29,9 @@ public class UtilityTests : GameTest {
 		Func<int, string> names = sort => string.Join(",", GameUtils.GetFileList(folder, new[] { "json", "txt" }, sort).Select(Path.GetFileName));
 		Assert.Equal("a.json,b.json,c.txt", names(1));
 		Assert.Equal("c.txt,b.json,a.json", names(0));
+		File.WriteAllText(Path.Combine(folder, "a.json"), "{}");
+		Assert.Equal("{}", GameUtils.ReadFromFile(Path.Combine(folder, "a.json")).text);
+		Assert.Equal("{}", GameUtils.ReadFromFile("file://" + Path.Combine(folder, "a.json")).text);
 
 		DateTime when = new DateTime(2020, 2, 29, 13, 5, 7, DateTimeKind.Utc);
 		Assert.Equal(when, GameUtils.GetPrefsDate("someDate", when));
