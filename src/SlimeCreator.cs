@@ -375,14 +375,7 @@ public class SlimeCreator : MonoBehaviour
 
 		NativeGalleryController.OpenGallery((tex, videoWWW, orientation) =>
 		{
-			if (tex != null)
-			{
-				this.SetGreenscreen(tex);
-			}
-			else
-			{
-				this.SetGreenscreen(null);
-			}
+			this.SetGreenscreen(tex);
 		});
 	}
 
