@@ -338,8 +338,8 @@ public class GuessingGame : MonoBehaviour {
 					}
 					int xt = Mathf.RoundToInt ((txWidth - 1) * xr);
 					int yt = Mathf.RoundToInt ((txHeight - 1) * yr);
-					Vector3 wordDelta = finger.GetDeltaWorldPosition (0.0f, null);
-					Vector3 delta = wordDelta.normalized * 4.0f;
+					Vector3 worldDelta = finger.GetDeltaWorldPosition (0.0f, null);
+					Vector3 delta = worldDelta.normalized * 4.0f;
 					delta.z = 0.0f;
 					// Nothing is painted during the first INIT_DURATION (5 s) of stirring.
 					if (t > INIT_DURATION) {

@@ -117,11 +117,11 @@ public class IAPManager : MonoBehaviour, IStoreListener {
 		return PurchaseProcessingResult.Complete;
 	}
 
-	public void OnPurchaseFailed(Product i, PurchaseFailureReason p) {
-		Debug.Log ("IAPManager.OnPurchaseFailed: " + p.ToString ());
+	public void OnPurchaseFailed(Product product, PurchaseFailureReason reason) {
+		Debug.Log ("IAPManager.OnPurchaseFailed: " + reason.ToString ());
 		Slimer.AnalyticsEvent ("IAP_PurchaseFailed", new Dictionary<string, object> {
-			{ "error", p.ToString () },
-			{ "productID", i.definition.id },
+			{ "error", reason.ToString () },
+			{ "productID", product.definition.id },
 		});
 		Notify ();
 	}
@@ -140,11 +140,11 @@ public class IAPManager : MonoBehaviour, IStoreListener {
 				SaveProductPurchase (productReceipt.productID);
 				Notify (product.definition.id);
 			}
-		} catch (Exception e2) {
-			Debug.LogError ("AnalyzePurchaseReceipt: " + e2.Message);
+		} catch (Exception e) {
+			Debug.LogError ("AnalyzePurchaseReceipt: " + e.Message);
 			Slimer.AnalyticsEvent ("IAP_ReceiptValidationError", new Dictionary<string, object> {
 				{ "productID", product.definition.id },
-				{ "error", e2.Message },
+				{ "error", e.Message },
 			});
 			Notify ();
 		}

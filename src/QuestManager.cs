@@ -961,18 +961,18 @@ public class QuestManager : MonoBehaviour {
 
 		CreateElementButton defaultColor = null;
 		CreateElementButton corrColor = null;
-		foreach (CreateElementButton button1 in CreateChildrenColorPanel.GetComponentsInChildren<CreateElementButton>(true)) {
-			if (currentLevelData.decoColorAnswer == button1.createColorData.colorName) {
-				corrColor = button1;
+		foreach (CreateElementButton colorButton in CreateChildrenColorPanel.GetComponentsInChildren<CreateElementButton>(true)) {
+			if (currentLevelData.decoColorAnswer == colorButton.createColorData.colorName) {
+				corrColor = colorButton;
 			}
 
-			if (currentLevelData.decoColorOptions.Contains (button1.createColorData.colorName)) {
-				button1.gameObject.SetActive (true);
+			if (currentLevelData.decoColorOptions.Contains (colorButton.createColorData.colorName)) {
+				colorButton.gameObject.SetActive (true);
 				if (defaultColor == null) {
-					defaultColor = button1;
+					defaultColor = colorButton;
 				}
 			} else {
-				button1.gameObject.SetActive (false);
+				colorButton.gameObject.SetActive (false);
 			}
 		}
 

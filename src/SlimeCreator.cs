@@ -496,7 +496,7 @@ public class SlimeCreator : MonoBehaviour
 	private IEnumerator CreateColorWithAnimation(Color newColor, float duration)
 	{
 		var prevMC = slimer.relativeMovementConstraint;
-		var prevpS = slimer.physicsSpeed;
+		var prevPS = slimer.physicsSpeed;
 		var prevFD = slimer.isFixedDuringSwipe;
 
 		try
@@ -534,7 +534,7 @@ public class SlimeCreator : MonoBehaviour
 
 			slimer.relativeMovementConstraint = 0.06f;
 			slimer.isFixedDuringSwipe = false;
-			slimer.physicsSpeed = Mathf.Max(prevpS, 0.38f);
+			slimer.physicsSpeed = Mathf.Max(prevPS, 0.38f);
 
 			var MAX_ALPHA = 0.6f;
 			var colormat = Instantiate<Material>(Resources.Load<Material>("Materials/Spot"));
@@ -634,7 +634,7 @@ public class SlimeCreator : MonoBehaviour
 		{
 			slimer.relativeMovementConstraint = prevMC;
 			slimer.isFixedDuringSwipe = prevFD;
-			slimer.physicsSpeed = prevpS;
+			slimer.physicsSpeed = prevPS;
 			InitStirPanel(false);
 			SetState(State.ChildrenSelect);
 			selectedDecoElement = null;
@@ -861,30 +861,30 @@ public class SlimeCreator : MonoBehaviour
 			{
 				float firstHue = 0;
 
-				var newHSl = GameUtils.GetColorHSV(slimer.textureOverrideColor);
-				Debug.Log(">>>>>>> new H: " + newHSl[0] + ", S: " + newHSl[1] + ", V: " + newHSl[2]);
+				var newHSV = GameUtils.GetColorHSV(slimer.textureOverrideColor);
+				Debug.Log(">>>>>>> new H: " + newHSV[0] + ", S: " + newHSV[1] + ", V: " + newHSV[2]);
 
 				for (var i = 0; i < slimer.childMaterials.Length; ++i)
 				{
 					var m = slimer.childMaterials[i];
-					var childHSL = GameUtils.GetColorHSV(m.color);
+					var childHSV = GameUtils.GetColorHSV(m.color);
 					if (i == 0)
 					{
-						firstHue = childHSL[0];
+						firstHue = childHSV[0];
 					}
 
-					Debug.Log(">>>>>>> child H before: " + childHSL[0] + ", S: " + childHSL[1] + ", V: " + childHSL[2]);
+					Debug.Log(">>>>>>> child H before: " + childHSV[0] + ", S: " + childHSV[1] + ", V: " + childHSV[2]);
 					// Rotates every child hue so that the first child takes the slime's hue and
 					// the offsets between children stay. For example, children at 0.2 and 0.3 on a
 					// 0.7 slime become 0.7 and 0.8.
-					childHSL[0] = Mathf.Repeat(childHSL[0] - firstHue + newHSl[0], 1f);
+					childHSV[0] = Mathf.Repeat(childHSV[0] - firstHue + newHSV[0], 1f);
 					// Saturation and value shift by 2x - 1 of the slime's value: 0.5 leaves them
 					// as they are, and 1 adds a full step before clamping.
-					childHSL[1] = Mathf.Clamp01(childHSL[1] + (newHSl[1] * 2f - 1f));
-					childHSL[2] = Mathf.Clamp01(childHSL[2] + (newHSl[2] * 2f - 1f));
-					Debug.Log(">>>>>>> child H after : " + childHSL[0] + ", S: " + childHSL[1] + ", V: " + childHSL[2]);
+					childHSV[1] = Mathf.Clamp01(childHSV[1] + (newHSV[1] * 2f - 1f));
+					childHSV[2] = Mathf.Clamp01(childHSV[2] + (newHSV[2] * 2f - 1f));
+					Debug.Log(">>>>>>> child H after : " + childHSV[0] + ", S: " + childHSV[1] + ", V: " + childHSV[2]);
 
-					var c = Color.HSVToRGB(childHSL[0], childHSL[1], childHSL[2]);
+					var c = Color.HSVToRGB(childHSV[0], childHSV[1], childHSV[2]);
 					c.a = m.color.a;
 					m.color = c;
 				}
@@ -1049,7 +1049,7 @@ public class SlimeCreator : MonoBehaviour
 			return false;
 		}
 
-		// Same order as in OnCreateFinalize: the analytics event sees the live state before it is
+		// Same order as in OnCreateCancelConfirm: the analytics event sees the live state before it is
 		// set to Inactive.
 		StartCoroutine(CreateFinalizeCR());
 		SetState(State.Inactive);
@@ -1363,10 +1363,10 @@ public class SlimeCreator : MonoBehaviour
 				}
                 // For example, 3725 seconds left gives "01:02:05". The first field is not wrapped
                 // at 24, so 90000 seconds shows "25:00:00".
-                int hundreds = (currElem.secondsLeft % 60);
-                int tens = ((currElem.secondsLeft / 60) % 60);
-                int ones = (currElem.secondsLeft / 3600);
-                ProtoNewTimerText.text = string.Format("{0:D2}:{1:D2}:{2:D2}", ones, tens, hundreds);
+                int seconds = (currElem.secondsLeft % 60);
+                int minutes = ((currElem.secondsLeft / 60) % 60);
+                int hours = (currElem.secondsLeft / 3600);
+                ProtoNewTimerText.text = string.Format("{0:D2}:{1:D2}:{2:D2}", hours, minutes, seconds);
             }
         }
 
