@@ -92,7 +92,7 @@ public class GuessingGame : MonoBehaviour {
 		if (rend.material.mainTexture == null) {
 			Debug.LogError ("Missing texture");
 			return;
-		} else if (rend.material.mainTexture.width != 512 || rend.material.mainTexture.height != 512) {
+		} else if (rend.material.mainTexture.width != Slimer.TEXTURE_SIZE || rend.material.mainTexture.height != Slimer.TEXTURE_SIZE) {
 			Debug.LogError ("Expected main texture dimensions are 512x512");
 			return;
 		}
@@ -266,7 +266,7 @@ public class GuessingGame : MonoBehaviour {
 			ProgressSlider.value = 0.0f;
 			StirExamplePanel.SetActive (true);
 
-			Texture2D finalTx = new Texture2D (512, 512, TextureFormat.ARGB32, false);
+			Texture2D finalTx = new Texture2D (Slimer.TEXTURE_SIZE, Slimer.TEXTURE_SIZE, TextureFormat.ARGB32, false);
 			Color[] finalPixels = new Color[slimer.defaultHSVs.Length];
 			slimer.ChangeArrayHueSaturation (finalPixels, hue, 0.0f, 0.0f);
 			finalTx.SetPixels (finalPixels);
@@ -356,7 +356,7 @@ public class GuessingGame : MonoBehaviour {
 								if (frame == 0) {
 									colorFadeA = sqrD2 > SQR_FADE_RADIUS ? 1.0f : (0.6f * sqrD2) / SQR_FADE_RADIUS;
 								} else {
-									colorFadeA = sqrD2 > SQR_FADE_RADIUS ? 1.0f : (float)sqrD2 / (float)SQR_FADE_RADIUS;
+									colorFadeA = sqrD2 > SQR_FADE_RADIUS ? 1.0f : (float)sqrD2 / SQR_FADE_RADIUS;
 								}
 								// a stays 0 until t passes about 13.3 s, so earlier strokes paint
 								// white; after that the target colour appears. For example, t=14

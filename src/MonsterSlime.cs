@@ -144,7 +144,7 @@ public class MonsterSlime : MonoBehaviour {
 	}
 
 	GameObject Clone (GameObject obj) {
-		GameObject child = Instantiate (obj, slimer.SlimeChildren.transform) as GameObject;
+		GameObject child = Instantiate (obj, slimer.SlimeChildren.transform);
 		child.SetActive (true);
 		return child;
 	}

@@ -820,7 +820,7 @@ public class QuestManager : MonoBehaviour {
 
 				// The power of 0.04 shrinks the scale from 20 to 4 almost at once, like a drop
 				// spreading out.
-				float scale = (Mathf.Lerp(13 + 7f, 4f, Mathf.Pow (d/1f, 0.04f)));
+				float scale = (Mathf.Lerp(20f, 4f, Mathf.Pow (d/1f, 0.04f)));
 				colormat.mainTextureScale = new Vector2 (scale, scale);
 				// The offset keeps the scaled texture centred; a scale of 4 gives an offset of
 				// -1.5.

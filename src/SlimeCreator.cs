@@ -113,7 +113,7 @@ public class SlimeCreator : MonoBehaviour
 		SetState(State.ProtoSelect);
 		slimer.displayLabel = string.Empty;
 		createProto = string.Empty;
-		createColor = new Color(0f, 0f, 0f, 0f);
+		createColor = Color.clear;
 		createChild = string.Empty;
 
 		MainPanel.SetActive(true);
@@ -189,7 +189,7 @@ public class SlimeCreator : MonoBehaviour
 		createProto = ce.elementName;
 		// Renderer.material returns this renderer's own material instance, so the _BumpScale
 		// changes stay on this slime.
-		var material = ((Renderer)GetComponent<MeshRenderer>()).material;
+		var material = GetComponent<MeshRenderer>().material;
 		var prevMC = slimer.relativeMovementConstraint;
 		var prevFD = slimer.isFixedDuringSwipe;
 		var prevPS = slimer.physicsSpeed;
@@ -449,7 +449,7 @@ public class SlimeCreator : MonoBehaviour
 			h = (shsvs[t][0] - texHue + h) % 1;
 			// Each pixel is the average of the photo and reusablePixels. For example, (1,0,0) and
 			// (0,0,1) give (0.5,0,0.5).
-			pixels[t] = (fpixels[t] + 1 * pixels[t]) / 2;
+			pixels[t] = (fpixels[t] + pixels[t]) / 2;
 		}
 		texture.SetPixels(pixels);
 		texture.Apply();
@@ -468,7 +468,7 @@ public class SlimeCreator : MonoBehaviour
 		else
 		{
 			createColor = button.createColorData.mainColor;
-			SetState(SlimeCreator.State.ColorStir);
+			SetState(State.ColorStir);
 			StartCoroutine(CreateColorWithAnimation(createColor, 10f));
 		}
 	}
@@ -480,7 +480,7 @@ public class SlimeCreator : MonoBehaviour
 		// "None" keeps the slime's current override colour and waits 0.5 seconds before offering
 		// decorations.
 		createColor = slimer.textureOverrideColor;
-		SetState(SlimeCreator.State.ChildrenSelect);
+		SetState(State.ChildrenSelect);
 
 		var endTime = Time.time + 0.5f;
 		while (Time.time < endTime)
@@ -549,7 +549,7 @@ public class SlimeCreator : MonoBehaviour
 			var PART_DURATION = duration / 2;
 			var d = 0.0f;
 			slimer.vecData[slimer.vi(slimer.xmid, slimer.ymid)].velocity += new Vector3(0, 0, 0.2f);
-			GameUtils.SetWorldPosVals(slimer.audioDrip.transform, x: transform.position.x, y: transform.position.y);
+			slimer.audioDrip.transform.SetWorldPosVals(transform.position.x, transform.position.y);
 			slimer.audioDrip.Play();
 			while (d < 1.0f)
 			{
@@ -952,7 +952,7 @@ public class SlimeCreator : MonoBehaviour
 							&& (Time.time - lastAudioTime) > 1.2f)
 						{
 							var pos = newChildSlime.go.transform.position;
-							GameUtils.SetWorldPosVals(slimer.audioDrip.transform, x: pos.x, y: pos.y);
+							slimer.audioDrip.transform.SetWorldPosVals(pos.x, pos.y);
 							slimer.audioDrip.pitch = UnityEngine.Random.Range(0.8f, 1.2f);
 							slimer.audioDrip.Play();
 							lastAudioTime = Time.time;
@@ -1241,7 +1241,7 @@ public class SlimeCreator : MonoBehaviour
 				// The remaining time is measured in UTC against firstRunTime and then added to
 				// local Now. This keeps the alert at the unlock moment whatever the time-zone
 				// offset.
-				DateTime notifyTime = System.DateTime.Now.AddHours(hoursLeft);
+				DateTime notifyTime = DateTime.Now.AddHours(hoursLeft);
 
 				notifications[hash] = true;
 
@@ -1249,7 +1249,7 @@ public class SlimeCreator : MonoBehaviour
 				var localMessage = "New DIY slime and decoration unlocked!";
 				var localEmojiMessage = "🎁 " + localMessage;
 
-				bool addEmoji = DeadMosquito.AndroidGoodies.AGDeviceInfo.SDK_INT >= 24;
+				bool addEmoji = AGDeviceInfo.SDK_INT >= 24;
 					
 
 				if (!addEmoji)
@@ -1535,11 +1535,11 @@ public class SlimeCreator : MonoBehaviour
 		var element = GameUtils.FindDeepChild(MainPanel, "CreateProtoButtonBase");
 		foreach (var p in protos)
 		{
-			var go = UnityEngine.Object.Instantiate(element, element.transform.parent);
+			var go = Instantiate(element, element.transform.parent);
 			go.GetComponent<CreateElementButton>().SetElementData(p, "CreateProtoButton");
 		}
 		// The template is removed after cloning. Destroy takes effect at the end of the frame.
-		UnityEngine.Object.Destroy(element);
+		Destroy(element);
 	}
 
 	protected void PopulateProtoColorButtons()
@@ -1548,10 +1548,10 @@ public class SlimeCreator : MonoBehaviour
 		var element = GameUtils.FindDeepChild(MainPanel, "CreateProtoColorButtonBase");
 		foreach (var p in protos)
 		{
-			var go = UnityEngine.Object.Instantiate(element, element.transform.parent);
+			var go = Instantiate(element, element.transform.parent);
 			go.GetComponent<CreateElementButton>().SetColorData(p, "CreateProtoColorButton");
 		}
-		UnityEngine.Object.Destroy(element);
+		Destroy(element);
 	}
 
 	protected void PopulateDecoButtons()
@@ -1560,10 +1560,10 @@ public class SlimeCreator : MonoBehaviour
 		var element = GameUtils.FindDeepChild(MainPanel, "CreateDecoButtonBase");
 		foreach (var d in decos)
 		{
-			var go = UnityEngine.Object.Instantiate(element, element.transform.parent);
+			var go = Instantiate(element, element.transform.parent);
 			go.GetComponent<CreateElementButton>().SetElementData(d, "CreateDecoButton");
 		}
-		UnityEngine.Object.Destroy(element);
+		Destroy(element);
 	}
 
 	protected void PopulateDecoColorButtons()
@@ -1572,11 +1572,11 @@ public class SlimeCreator : MonoBehaviour
 		var templateColorButton = GameUtils.FindDeepChild(MainPanel, "CreateDecoColorButtonBase");
 		foreach (var d in decoColors)
 		{
-			var go = UnityEngine.Object.Instantiate(templateColorButton, templateColorButton.transform.parent);
+			var go = Instantiate(templateColorButton, templateColorButton.transform.parent);
 			go.GetComponent<CreateElementButton>().SetColorData(d, "CreateDecoColorButton");
 		}
 
-		UnityEngine.Object.Destroy(templateColorButton);
+		Destroy(templateColorButton);
 	}
 
 	protected void DuplicateDecoPreviews()
@@ -1593,10 +1593,10 @@ public class SlimeCreator : MonoBehaviour
 			rectTransform.SetParent(child, false);
 			rectTransform.localRotation = Quaternion.identity;
 			rectTransform.localScale = Vector3.one;
-			rectTransform.anchorMax = new Vector2(1f, 1f);
-			rectTransform.anchorMin = new Vector2(0f, 0f);
-			rectTransform.offsetMin = new Vector2(0f, 0f);
-			rectTransform.offsetMax = new Vector2(0f, 0f);
+			rectTransform.anchorMax = Vector2.one;
+			rectTransform.anchorMin = Vector2.zero;
+			rectTransform.offsetMin = Vector2.zero;
+			rectTransform.offsetMax = Vector2.zero;
 			Destroy(go.GetComponent<Shadow>());
 			Destroy(go.GetComponent<Outline>());
 		}
