@@ -89,7 +89,7 @@ public class AdTests : GameTest {
 		Assert.Equal(4, Pref("AdChangeCounter"));
 	}
 
-	// Issue #3: Start computed lastAdTime before InitAds had set the delays, so the first ad waited the whole gap.
+	// Start must compute lastAdTime after InitAds has set the delays, or the first ad waits the whole gap.
 	[Fact]
 	public void InterstitialAllowedRightAfterStartAfter8HoursOfPlay() {
 		LoadPlayed(9);
